@@ -11,8 +11,7 @@ using UnityEngine.UI;
 public class EP_KeyConfig : MonoBehaviour
 {
     /// <summary>
-    /// Save key for the sync setting; it is only read here, so the saved value persists only if
-    /// something else writes it under this same key.
+    /// Save key for the sync setting; the I key saves it and Start reads it.
     /// </summary>
     private const string IntractionKey = "intractionFlagKey";
 
@@ -29,6 +28,7 @@ public class EP_KeyConfig : MonoBehaviour
     [SerializeField]
     private GameObject InteractionObj;
     private TextMeshProUGUI interaction_Text;
+    private Coroutine interactionChangeCoroutine;
 
     // VR視点の相互交流flag
     public static bool IntractionFlag = false;
@@ -70,7 +70,7 @@ public class EP_KeyConfig : MonoBehaviour
             interaction_Text.text = TranslateScript.WordManage( 5 ) + " : " + TranslateScript.WordManage( 7 );
         }
         // Shows the status label for two seconds at start, then hides it.
-        StartCoroutine( InteractionChangeCoroutine( ) );
+        interactionChangeCoroutine = StartCoroutine( InteractionChangeCoroutine( ) );
     }
 
     void Update( )
@@ -121,8 +121,9 @@ public class EP_KeyConfig : MonoBehaviour
         if ( Input.GetKeyDown( KeyCode.I ) )
         {
 
-            // Toggles only the in-memory static flag; the new value is not saved.
+            // The new value is saved for the next start.
             IntractionFlag = !IntractionFlag;
+            SaveGame.Save( IntractionKey, IntractionFlag );
             if ( IntractionFlag )
             {
                 interaction_Text.text = TranslateScript.WordManage( 5 ) + " : " + TranslateScript.WordManage( 6 );
@@ -131,9 +132,10 @@ public class EP_KeyConfig : MonoBehaviour
             {
                 interaction_Text.text = TranslateScript.WordManage( 5 ) + " : " + TranslateScript.WordManage( 7 );
             }
-            // Each press starts another coroutine without stopping earlier ones, so an older
-            // coroutine can hide the label before the newest two seconds are up.
-            StartCoroutine( InteractionChangeCoroutine( ) );
+            // The running coroutine is stopped first, so the label stays two seconds after the
+            // latest press.
+            StopCoroutine( interactionChangeCoroutine );
+            interactionChangeCoroutine = StartCoroutine( InteractionChangeCoroutine( ) );
         }
     }
 

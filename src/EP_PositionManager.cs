@@ -133,6 +133,8 @@ public class EP_PositionManager : MonoBehaviour
 
     void OnApplicationQuit()
     {
+        StartCoroutine(EyePos_Log());
+        StartCoroutine(HeadPos_Log());
         FindObjectOfType<Exe_Awake>().PositionManager_End();
     }
 
@@ -619,8 +621,8 @@ public class EP_PositionManager : MonoBehaviour
                 && yCorrectImage.gameObject.activeSelf == true
             )
             {
-                // allCollectCoroutine is non-null while one is running. It is cleared only at the
-                // coroutine's natural end.
+                // allCollectCoroutine is non-null while one is running. It is cleared when the
+                // coroutine ends.
                 if ((allCollectBool == false) && (allCollectCoroutine == null))
                 {
                     allCollectCoroutine = AllCollectCoroutine();
@@ -771,8 +773,8 @@ public class EP_PositionManager : MonoBehaviour
         int c2 = headRotDataList.Count;
         int cnt = 0;
 
-        // Rows run to the longer list. Missing position fields leave the row starting directly
-        // with rotation values, so columns shift on those rows.
+        // Rows run to the longer list. Missing position fields are written empty, so each value
+        // stays under its header.
         if (c1 < c2)
         {
             cnt = c2;
@@ -793,6 +795,10 @@ public class EP_PositionManager : MonoBehaviour
                 headPosDataList[i].headPosY.ToString() + "," +
                 headPosDataList[i].headPosZ.ToString() + "," +
                 ",");
+            }
+            else
+            {
+                sw.Write(",,,,,,");
             }
 
             if (i < c2)
@@ -817,10 +823,11 @@ public class EP_PositionManager : MonoBehaviour
 
     IEnumerator AllCollectCoroutine()
     {
-        // When the interaction flag is off, the coroutine exits without setting allCollectBool or
-        // clearing allCollectCoroutine. That field stays non-null, so no later celebration starts.
+        // When the interaction flag is off, the coroutine exits at once. It clears
+        // allCollectCoroutine, so a later entry can start a celebration.
         if (EP_KeyConfig.IntractionFlag == false) // 実験インタラクションフラグがfalse時は処理をキャンセル
         {
+            allCollectCoroutine = null;
             yield break;
         }
 

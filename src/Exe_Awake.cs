@@ -233,9 +233,10 @@ public class Exe_Awake : MonoBehaviour
     }
 
     // 位置ポインタのUI停止！
-    public async void PositionManager_End()
+    // Written at once: on quit, "exit" follows, and a write still pending would make that one fail.
+    public void PositionManager_End()
     {
-        await cmdprocess.StandardInput.WriteAsync("PositionEnd");
+        cmdprocess.StandardInput.Write("PositionEnd");
     }
 
     private void TobiiDataSepManage(string msg)

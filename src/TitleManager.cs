@@ -74,6 +74,7 @@ public class TitleManager : MonoBehaviour
 
         //視線option タブボタンの処理
         TabButton_Init();
+        DefaltButton_Init();
         GazeTrace_Init();
         // Start stays disabled until the coroutine below sees a non-empty tracker name, so the
         // next scene cannot load without a tracker.

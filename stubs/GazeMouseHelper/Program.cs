@@ -16,7 +16,9 @@ using System.Threading;
 class Program
 {
     static readonly string[] Commands = { "mouse_on", "mouse_off", "PosZ", "EyeTracker_Name", "PositionStart", "PositionEnd", "exit" };
-    static readonly string TrackerPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tracker.txt");
+    // The callers start it by a Windows path ("...\\EyeMoTMouse\\EyeMoTMouse.exe"); read that way on
+    // Linux, the backslashes are no separators, so the folder is taken from the path made plain.
+    static readonly string TrackerPath = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(typeof(Program).Assembly.Location.Replace('\\', '/'))), "tracker.txt");
     static readonly Stopwatch Clock = Stopwatch.StartNew();
     static readonly object WriteLock = new object();
 

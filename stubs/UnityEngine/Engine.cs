@@ -67,9 +67,9 @@ namespace UnityEngine.StandIn
         }
 
         /// <summary>Every object of the scene, then the persistent ones, depth first, inactive ones too.</summary>
-        public static IEnumerable<GameObject> SceneObjects()
+        public static IEnumerable<GameObject> SceneObjects(bool withPersistent = true)
         {
-            foreach (GameObject root in sceneRoots.Concat(persistentRoots).ToList())
+            foreach (GameObject root in sceneRoots.Concat(withPersistent ? persistentRoots : new List<GameObject>()).ToList())
             {
                 foreach (GameObject g in Tree(root))
                     yield return g;
