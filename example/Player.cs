@@ -104,6 +104,11 @@ static class Player
         GameObject target = Find(name, true);
         T control = target?.GetComponent<T>();
         Canvas licence = Find("LicenceCanvas", true)?.GetComponent<Canvas>();
+        for (Transform t = target?.transform; t != null; t = t.parent)
+        {
+            if (t.GetComponent<Canvas>()?.enabled == false)
+                control = null;
+        }
         if (control == null)
             Console.WriteLine("no " + typeof(T).Name + " shown: " + name);
         else if (licence != null && licence.enabled && !target.transform.IsChildOf(licence.transform))
@@ -149,6 +154,11 @@ static class Player
             mixer.GetFloat("BGM", out float bgm);
             mixer.GetFloat("SE", out float se);
             Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0}: BGM={1:F2} SE={2:F2}", name, bgm, se));
+            return;
+        }
+        if (name == "Cursor")
+        {
+            Console.WriteLine("Cursor: visible=" + Cursor.visible);
             return;
         }
         GameObject g = Find(name, false);
@@ -369,7 +379,10 @@ static class Player
         Set(bgm, "bgmDropdownObj", Prefab(entry));
         Set(bgm, "sceneBGMEntry", new[] { "Title", "PositionCheck" });
         Set(bgm, "bgmDefaltClip", sceneClips);
-        Get<AudioSource>("defaltbgm_audiosource").clip = Clip("Defalt_BGM", 60);
+        var preview = Get<AudioSource>("defaltbgm_audiosource");
+        preview.clip = Clip("Defalt_BGM", 60);
+        preview.loop = true;
+        Get<AudioSource>("titlebgm_audiosource").loop = true;
         Fill();
     }
 
