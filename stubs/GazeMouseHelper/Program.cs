@@ -128,9 +128,7 @@ class Program
         {
             return;
         }
-        // The callers take the text after the first '_', so the name itself has none.
-        string name = text.Split('\n')[0].Trim().Replace('_', '-');
-        WriteLine("Tobii_" + (name.Length > 0 ? name : "Tracker"));
+        WriteLine("Tobii_" + text.Split('\n')[0].Trim());
     }
 
     static void SendLoop(double periodMs)
