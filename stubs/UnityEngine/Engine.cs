@@ -98,7 +98,7 @@ namespace UnityEngine.StandIn
             context.RunPending();
             foreach (MonoBehaviour b in Live().Where(b => !b.started).ToList())
             {
-                if (b.destroyed || !b.awoken || !b.isActiveAndEnabled || b.started)
+                if (b.destroyed || !b.awoken || !b.isActiveAndEnabled)
                     continue;
                 b.started = true;
                 if (Call(b, "Start") is IEnumerator routine)

@@ -235,15 +235,22 @@ int acmStreamSize(AcmStream *s, uint32_t cbInput, uint32_t *pOutput, uint32_t fl
     return MMSYSERR_NOERROR;
 }
 
-/* MMRESULT acmStreamPrepareHeader(HACMSTREAM has, LPACMSTREAMHEADER pash, DWORD fdwPrepare) */
-int acmStreamPrepareHeader(AcmStream *s, ACMSTREAMHEADER *h, uint32_t flags)
+/* The checks that preparing and unpreparing a header share. */
+static int check_header(const AcmStream *s, const ACMSTREAMHEADER *h, uint32_t flags)
 {
     if (!s)
         return MMSYSERR_INVALHANDLE;
     if (!h || h->cbStruct < sizeof *h)
         return MMSYSERR_INVALPARAM;
-    if (flags)
-        return MMSYSERR_INVALFLAG;
+    return flags ? MMSYSERR_INVALFLAG : MMSYSERR_NOERROR;
+}
+
+/* MMRESULT acmStreamPrepareHeader(HACMSTREAM has, LPACMSTREAMHEADER pash, DWORD fdwPrepare) */
+int acmStreamPrepareHeader(AcmStream *s, ACMSTREAMHEADER *h, uint32_t flags)
+{
+    int err = check_header(s, h, flags);
+    if (err)
+        return err;
     h->fdwStatus = ACMSTREAMHEADER_STATUSF_PREPARED;
     return MMSYSERR_NOERROR;
 }
@@ -251,12 +258,9 @@ int acmStreamPrepareHeader(AcmStream *s, ACMSTREAMHEADER *h, uint32_t flags)
 /* MMRESULT acmStreamUnprepareHeader(HACMSTREAM has, LPACMSTREAMHEADER pash, DWORD fdwUnprepare) */
 int acmStreamUnprepareHeader(AcmStream *s, ACMSTREAMHEADER *h, uint32_t flags)
 {
-    if (!s)
-        return MMSYSERR_INVALHANDLE;
-    if (!h || h->cbStruct < sizeof *h)
-        return MMSYSERR_INVALPARAM;
-    if (flags)
-        return MMSYSERR_INVALFLAG;
+    int err = check_header(s, h, flags);
+    if (err)
+        return err;
     if (!(h->fdwStatus & ACMSTREAMHEADER_STATUSF_PREPARED))
         return ACMERR_UNPREPARED;
     h->fdwStatus &= ~(uint32_t)ACMSTREAMHEADER_STATUSF_PREPARED;
