@@ -35,7 +35,9 @@ public class PositionTests
             p.Send("wait 0.3");
             Assert.Equal("70.0[cm]", p.Show("zDistText")["text"]);
 
-            p.AppendSamples(Correct + " 0 0 600 0 0 0.5");
+            // The angle mark takes the head's verdict from the next sample on, as a tracker streams it.
+            string tilted = Correct + " 0 0 600 0 0 0.5";
+            p.AppendSamples(tilted, tilted);
             p.Send("wait 0.3");
             Assert.Equal("28.6[deg.]", p.Show("xAngText")["text"]);
             Assert.Equal("False", p.Show("xCorrectImage")["active"]);
