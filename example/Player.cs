@@ -10,6 +10,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using TMPro;
 using UnityEngine;
@@ -58,8 +59,14 @@ static class Player
             running = Engine.Frame((float)Math.Min(now - last, 0.1));
             last = now;
         }
-        Environment.Exit(0);
+        // Mono's Environment.Exit can deadlock with a thread pool thread that is then waiting for a
+        // monitor, as the helper's exit callback may be; all is written, so the process ends here.
+        Console.Out.Flush();
+        _exit(0);
     }
+
+    [DllImport("libc")]
+    static extern void _exit(int status);
 
     // Runs one command; returns how long the frames should run before the next.
     static double Run(string command)

@@ -146,8 +146,8 @@ public class AudioSetting_Canvas : MonoBehaviour
         }
         public void MixerValue_Change()
         {
-            //change Slider to Mixer Value
-            var v = slider.value / 100;
+            //change Slider to Mixer Value; while muted, MixerValue is 0.
+            var v = ap.mixer_mute ? 0 : slider.value / 100;
             // Slider 0–100 becomes −80..0 dB on a square-root curve, for example 100 → 0 dB, 25 →
             // −40 dB, 0 → −80 dB.
             var vb = Mathf.Sqrt(v) * 80 - 80;

@@ -225,15 +225,15 @@ public class EP_ExeAwake : MonoBehaviour
     {
         // Set before the commands go out, so the replies reach this manager.
         ep_pm = ep;
-        await cmdprocess.StandardInput.WriteAsync("EyeTracker_Name");
+        await cmdprocess.StandardInput.WriteLineAsync("EyeTracker_Name");
         await Task.Delay(100);  // 処理反映待ち
-        await cmdprocess.StandardInput.WriteAsync("PositionStart");
+        await cmdprocess.StandardInput.WriteLineAsync("PositionStart");
     }
 
     // 位置ポインタのUI停止！
     public async void PositionManager_End()
     {
-        await cmdprocess.StandardInput.WriteAsync("PositionEnd");
+        await cmdprocess.StandardInput.WriteLineAsync("PositionEnd");
     }
 
     private void TobiiDataSepManage(string msg)

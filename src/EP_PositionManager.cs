@@ -327,9 +327,9 @@ public class EP_PositionManager : MonoBehaviour
 
             eyeDistanceBaseObj_0.transform.localScale
             = new Vector3(
-                eyeDistanceBaseObj_0.transform.localScale.x / (distanceObjct.transform.localScale.x / distanceObjDefaultScale.x),
-                eyeDistanceBaseObj_0.transform.localScale.y / (distanceObjct.transform.localScale.y / distanceObjDefaultScale.y),
-                eyeDistanceBaseObj_0.transform.localScale.z / (distanceObjct.transform.localScale.z / distanceObjDefaultScale.z));
+                eyeDistanceBaseObjDefaultScale_0.x / (distanceObjct.transform.localScale.x / distanceObjDefaultScale.x),
+                eyeDistanceBaseObjDefaultScale_0.y / (distanceObjct.transform.localScale.y / distanceObjDefaultScale.y),
+                eyeDistanceBaseObjDefaultScale_0.z / (distanceObjct.transform.localScale.z / distanceObjDefaultScale.z));
 
             eyeDistanceBaseObj_1.transform.position
             = new Vector3(
@@ -339,9 +339,9 @@ public class EP_PositionManager : MonoBehaviour
 
             eyeDistanceBaseObj_1.transform.localScale
             = new Vector3(
-                eyeDistanceBaseObj_1.transform.localScale.x / (distanceObjct.transform.localScale.x / distanceObjDefaultScale.x),
-                eyeDistanceBaseObj_1.transform.localScale.y / (distanceObjct.transform.localScale.y / distanceObjDefaultScale.y),
-                eyeDistanceBaseObj_1.transform.localScale.z / (distanceObjct.transform.localScale.z / distanceObjDefaultScale.z));
+                eyeDistanceBaseObjDefaultScale_1.x / (distanceObjct.transform.localScale.x / distanceObjDefaultScale.x),
+                eyeDistanceBaseObjDefaultScale_1.y / (distanceObjct.transform.localScale.y / distanceObjDefaultScale.y),
+                eyeDistanceBaseObjDefaultScale_1.z / (distanceObjct.transform.localScale.z / distanceObjDefaultScale.z));
 
             eyeDistanceBaseObj_2.transform.position
             = new Vector3(

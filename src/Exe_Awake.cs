@@ -227,16 +227,16 @@ public class Exe_Awake : MonoBehaviour
     {
         // Set before the commands go out, so the replies are forwarded to this manager.
         ep_pm = ep;
-        await cmdprocess.StandardInput.WriteAsync("EyeTracker_Name");
+        await cmdprocess.StandardInput.WriteLineAsync("EyeTracker_Name");
         await Task.Delay(100);  // 処理反映待ち
-        await cmdprocess.StandardInput.WriteAsync("PositionStart");
+        await cmdprocess.StandardInput.WriteLineAsync("PositionStart");
     }
 
     // 位置ポインタのUI停止！
     // Written at once: on quit, "exit" follows, and a write still pending would make that one fail.
     public void PositionManager_End()
     {
-        cmdprocess.StandardInput.Write("PositionEnd");
+        cmdprocess.StandardInput.WriteLine("PositionEnd");
     }
 
     private void TobiiDataSepManage(string msg)

@@ -106,6 +106,7 @@ public class GazeLinkLine_Create : MonoBehaviour
                     Destroy(item);
                 }
             }
+            gazeLinkLineObj_Dic.Clear();
         }
 
         if (gazeTrace_Toggle != null)
@@ -244,6 +245,7 @@ public class GazeLinkLine_Create : MonoBehaviour
                     Destroy(item);
                 }
             }
+            gazeLinkLineObj_Dic.Clear();
         }
     }
 

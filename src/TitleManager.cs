@@ -345,14 +345,17 @@ public class TitleManager : MonoBehaviour
         gazeTraceTime_Slider.value = BayatGames.SaveGameFree.SaveGame.Load<float>(timeKey, 3);
         gazeTraceWidth_Slider.value = BayatGames.SaveGameFree.SaveGame.Load<float>(widthKey, 5);
         // If the saved value equals the dropdown's current value, no change event fires, so the
-        // caption colour is also set below.
+        // trail and caption colours are also set below.
         gazeTraceColor_Dropdown.value = BayatGames.SaveGameFree.SaveGame.Load<int>(colorKey, 0);
+        GazeTrace_Color = color[gazeTraceColor_Dropdown.value];
         gazeTraceColor_Dropdown.captionImage.color = color[gazeTraceColor_Dropdown.value];
 
         // Set directly as well, because the slider raises no event when the loaded value equals
         // its current value.
         GazeTrace_Time = gazeTraceTime_Slider.value;
         GazeTrace_Width = gazeTraceWidth_Slider.value;
+        gazeTraceTime_Text.text = GazeTrace_Time.ToString() + "s";
+        gazeTraceWidth_Text.text = GazeTrace_Width.ToString() + "px";
     }
 
     /// <summary>

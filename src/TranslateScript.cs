@@ -33,7 +33,7 @@ public class TranslateScript : MonoBehaviour
             "Angle",
             "Height",
             "deg.",//度
-            "Interaction_Text",
+            "Interaction",
             "ON",
             "OFF",
         "Drag the mouse to change the viewpoint."

@@ -30,6 +30,8 @@ public class PositionTests
             Assert.Equal("False", p.Show("zCorrectImage")["active"]);
             Assert.Equal("True", p.Show("xCorrectImage")["active"]);
             Assert.Equal("70.0[cm]", p.Show("zDistText")["text"]);
+            Assert.Equal("(1.00, 1.00, -0.14)", p.Show("eyeDistanceBaseObj_0")["scale"]);
+            Assert.Equal("(1.00, 1.00, -0.14)", p.Show("eyeDistanceBaseObj_1")["scale"]);
 
             p.AppendSamples("- - - 30 0 550");
             p.Send("wait 0.3");

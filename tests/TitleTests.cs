@@ -200,6 +200,8 @@ public class TitleTests
             Assert.Equal("0", p.Show("SE_Value")["text"]);
             Assert.Equal("volume0", p.Show("SE_Icon")["sprite"]);
             Assert.Equal("-80.00", p.Show("aud_mixer")["SE"]);
+            p.Send("slide SE_Slider 50");
+            Assert.Equal("-80.00", p.Show("aud_mixer")["SE"]);
             p.Quit();
 
             p.StartAccepted();

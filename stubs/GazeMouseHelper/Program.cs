@@ -10,12 +10,10 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
-using System.Text;
 using System.Threading;
 
 class Program
 {
-    static readonly string[] Commands = { "mouse_on", "mouse_off", "PosZ", "EyeTracker_Name", "PositionStart", "PositionEnd", "exit" };
     // The callers start it by a Windows path ("...\\EyeMoTMouse\\EyeMoTMouse.exe"); read that way on
     // Linux, the backslashes are no separators, so the folder is taken from the path made plain.
     static readonly string TrackerPath = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(typeof(Program).Assembly.Location.Replace('\\', '/'))), "tracker.txt");
@@ -43,31 +41,13 @@ class Program
         sender.IsBackground = true;
         sender.Start();
 
-        // Commands may arrive without line breaks ("EyeTracker_NamePositionStart"), so act as soon
-        // as the buffer ends with a command name.
-        StreamReader input = new StreamReader(Console.OpenStandardInput(), new UTF8Encoding(false), false);
-        StringBuilder buffer = new StringBuilder();
-        int c;
-        while ((c = input.Read()) != -1)
+        // One command a line; a line that is no command is logged and ignored.
+        string line;
+        while ((line = Console.In.ReadLine()) != null)
         {
-            if (char.IsWhiteSpace((char)c))
+            if (!RunCommand(line.Trim()))
             {
-                buffer.Clear();
-                continue;
-            }
-            buffer.Append((char)c);
-            string text = buffer.ToString();
-            foreach (string command in Commands)
-            {
-                if (text.EndsWith(command, StringComparison.Ordinal))
-                {
-                    buffer.Clear();
-                    if (!RunCommand(command))
-                    {
-                        return 0;
-                    }
-                    break;
-                }
+                return 0;
             }
         }
         // stdin closed: the player has gone.
