@@ -57,11 +57,11 @@ public class EP_ExeAwake : MonoBehaviour
     void SerchEyeMoTButtonImage()
     {
         //タグ指定で検索
-        GameObject VELVEVIO = GameObject.FindGameObjectWithTag("exe_awake");
-        eye_image = VELVEVIO.GetComponent<Image>();
+        GameObject eyeMoTButtonObj = GameObject.FindGameObjectWithTag("exe_awake");
+        eye_image = eyeMoTButtonObj.GetComponent<Image>();
 
         //画像の色で起動したモードが分かるように
-        eye_button = VELVEVIO.GetComponent<Button>();
+        eye_button = eyeMoTButtonObj.GetComponent<Button>();
         // Each scene's button is new, so the toggle listener is attached to it here.
         eye_button.onClick.AddListener(() => ClickedGazeBtn());
 

@@ -62,11 +62,11 @@ public class Exe_Awake : MonoBehaviour
     void SerchEyeMoTButtonImage()
     {
         //タグ指定で検索
-        GameObject VELVEVIO = GameObject.FindGameObjectWithTag("exe_awake");
-        eye_image = VELVEVIO.GetComponent<Image>();
+        GameObject eyeMoTButtonObj = GameObject.FindGameObjectWithTag("exe_awake");
+        eye_image = eyeMoTButtonObj.GetComponent<Image>();
 
         //画像の色で起動したモードが分かるように
-        eye_button = VELVEVIO.GetComponent<Button>();
+        eye_button = eyeMoTButtonObj.GetComponent<Button>();
         // Each scene has its own button, so a listener is added to each new one.
         eye_button.onClick.AddListener(() => ClickedGazeBtn()); 
 
