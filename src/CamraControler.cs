@@ -21,7 +21,7 @@ public class CamraControler : MonoBehaviour
     /// <summary>
     /// 重複したコルーチンを起動させないようにnullで初期化したIEnumerator型を作る
     /// </summary>
-    IEnumerator tes;
+    IEnumerator dragRotateCoroutine;
 
     [SerializeField] GameObject camAroundObj;
     [SerializeField] Camera cam;
@@ -45,10 +45,10 @@ public class CamraControler : MonoBehaviour
 
         // Only one rotation step runs at a time. Drag calls that arrive while a step is running
         // are dropped.
-        if (tes == null)
+        if (dragRotateCoroutine == null)
         {
-            tes = test();
-            StartCoroutine(tes);            
+            dragRotateCoroutine = DragRotateCoroutine();
+            StartCoroutine(dragRotateCoroutine);            
         }
     }
 
@@ -56,7 +56,7 @@ public class CamraControler : MonoBehaviour
     /// ドラッグ時の最適化
     /// </summary>
     /// <returns></returns>
-    private IEnumerator test()
+    private IEnumerator DragRotateCoroutine()
     {    
         Vector3 currentScreenPoint = new Vector3(Input.mousePosition.x, Input.mousePosition.y, sP);
         
@@ -74,7 +74,7 @@ public class CamraControler : MonoBehaviour
         camAroundObj.transform.eulerAngles = new Vector3(camAroundObj.transform.eulerAngles.x + val_y, camAroundObj.transform.eulerAngles.y , defRot.z);
         offset = currentScreenPoint;
 
-        tes = null;
+        dragRotateCoroutine = null;
     }
 
     public void MouseExit()
