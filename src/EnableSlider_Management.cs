@@ -33,7 +33,7 @@ public class EnableSlider_Management : MonoBehaviour
         value = SaveGame.Load<int>(this.name,0);
 
         //スライダーに反映
-        enable_Slider.value = (float)value;
+        enable_Slider.value = value;
 
         // Only a saved value of 1 reads "On"; any other value reads "Off".
         if (value == 1) {
