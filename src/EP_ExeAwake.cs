@@ -231,9 +231,10 @@ public class EP_ExeAwake : MonoBehaviour
     }
 
     // 位置ポインタのUI停止！
-    public async void PositionManager_End()
+    // Written at once: on quit, "exit" follows, and a write still pending would make that one fail.
+    public void PositionManager_End()
     {
-        await cmdprocess.StandardInput.WriteLineAsync("PositionEnd");
+        cmdprocess.StandardInput.WriteLine("PositionEnd");
     }
 
     private void TobiiDataSepManage(string msg)
